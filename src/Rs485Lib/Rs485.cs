@@ -11,7 +11,7 @@ namespace Rs485Lib
         public int cport_nr; // port number
         public int bdrate;  // baud rate
     }
-    class Rs485
+    public class Rs485
     {
         [DllImport("librs485_windows_amd64.dll")]
         public static extern int rs485OpenPort(ref Port pPort);
