@@ -64,7 +64,7 @@ namespace TreeMapDemo
 				{
 					// Columns are added untyped, so each cell holds either a float or the text it
 					// came from.
-					dt.Columns.Add(header);
+					dt.Columns.Add(header, typeof(object));
 				}
 
 				while (!sr.EndOfStream)
